@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Security;
 using System.Security.AccessControl;
 using System.Windows;
 using Microsoft.Win32;
@@ -35,11 +36,18 @@ namespace StartApplication
                 var installDir = LoadInstallDir();
 
                 // With exactly one supported install, that choice is forced and saved over any
-                // stored one, and the dialog shows only with "setup".
+                // stored one, and the dialog shows only with "setup". A user without write rights
+                // to HKLM still starts it; the forced choice is then not kept.
                 if (cadPlatforms.Count(p => p.IsSupported) == 1)
                 {
                     currentSettings = Settings.FromCadPlatforms(cadPlatforms.First(p => p.IsSupported));
-                    SaveSettings(currentSettings);
+                    try
+                    {
+                        SaveSettings(currentSettings);
+                    }
+                    catch (Exception e) when (e is SecurityException || e is UnauthorizedAccessException)
+                    {
+                    }
                 }
 
                 // The "setup" argument reopens the dialog even when valid settings exist.
@@ -122,8 +130,8 @@ namespace StartApplication
         }
 
         /// <summary>
-        /// Opening with SetValue rights under HKLM can throw when access is denied. That exception
-        /// reaches Main's handler. A missing key stores nothing.
+        /// Opening with SetValue rights under HKLM can throw when access is denied. After setup that
+        /// exception reaches Main's handler. A missing key stores nothing.
         /// </summary>
         private static void SaveSettings(Settings currentSettings)
         {
