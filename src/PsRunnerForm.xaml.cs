@@ -49,7 +49,7 @@ namespace StartApplication
                 // First throws when nothing is supported. Main returns before that case. The
                 // comparison below is by reference, so the match must come from this same
                 // collection.
-                var cadPlatform = settings.FindPlatform(cadPlatforms) ?? cadPlatforms.First(t => t.IsSupported);
+                var cadPlatform = settings.FindPlatform(cadPlatforms.Where(t => t.IsSupported)) ?? cadPlatforms.First(t => t.IsSupported);
                 Acads = new List<CadPlatformViewModel>();
                 
                 foreach (var autocad in cadPlatforms)
