@@ -93,10 +93,12 @@ namespace StartApplication
             var cadPlatforms = new List<CadPlatform>();
             var acadBaseNode = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Autodesk\AutoCAD");
             cadPlatforms.AddRange(GetAcads(acadBaseNode, Environment.Is64BitOperatingSystem ? "x64" : "x86"));
-            if (Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Autodesk\AutoCAD") != null)
+            if (acadBaseNode != null)
             {
+                acadBaseNode.Dispose();
                 acadBaseNode = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Autodesk\AutoCAD");
                 cadPlatforms.AddRange(GetAcads(acadBaseNode, "x86"));
+                acadBaseNode?.Dispose();
             }
 
             cadPlatforms.Sort((a1, a2) => a1.Release.CompareTo(a2.Release));
@@ -135,6 +137,7 @@ namespace StartApplication
                 // Ids are kept as "version\product" so they open directly from acadNode and serve
                 // as KeyPath.
                 var productIds = subsubKey.GetSubKeyNames().Select(m => Path.Combine(name, m));
+                subsubKey.Dispose();
 
                 foreach (var productId in productIds)
                 {
@@ -151,6 +154,7 @@ namespace StartApplication
                     var pathToFolder = productKey.GetValue("Location", string.Empty).ToString();
 
                     var registryArgument = GetAcadProduct(productKey, version);
+                    productKey.Dispose();
 
                     if (string.IsNullOrEmpty(productName) || string.IsNullOrEmpty(pathToFolder))
                     {
