@@ -21,16 +21,16 @@ namespace StartApplication
         /// <summary>
         /// Same two-pass scan as GetAcads, but for the Bricsys key.
         /// </summary>
-        private static IEnumerable<CadPlatform> GetBricsCads()
+        private static IEnumerable<CadPlatform> GetBricscads()
         {
             var cadPlatforms = new List<CadPlatform>();
-            var acredKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Bricsys\Bricscad");
-            cadPlatforms.AddRange(GetBricscads(acredKey, Environment.Is64BitOperatingSystem ? "x64" : "x86"));
+            var bricscadBaseNode = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Bricsys\Bricscad");
+            cadPlatforms.AddRange(GetBricscads(bricscadBaseNode, Environment.Is64BitOperatingSystem ? "x64" : "x86"));
             if (Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Bricsys\Bricscad") != null)
             {
                 //HKLM\SOFTWARE\Wow6432Node\Bricsys\Bricscad
-                acredKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Bricsys\Bricscad");
-                cadPlatforms.AddRange(GetBricscads(acredKey, "x86"));
+                bricscadBaseNode = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Bricsys\Bricscad");
+                cadPlatforms.AddRange(GetBricscads(bricscadBaseNode, "x86"));
             }
 
             cadPlatforms.Sort((a1, a2) => a1.Release.CompareTo(a2.Release));
@@ -42,19 +42,19 @@ namespace StartApplication
         /// Every product subkey under every version subkey becomes one entry. The product id is
         /// passed in the language slot.
         /// </summary>
-        private static IEnumerable<CadPlatform> GetBricscads(RegistryKey acadNode, string platform)
+        private static IEnumerable<CadPlatform> GetBricscads(RegistryKey bricscadNode, string platform)
         {
-            if (acadNode == null)
+            if (bricscadNode == null)
             {
                 return new List<CadPlatform>();
             }
 
             var cadPlatforms = new List<CadPlatform>();
-            var subKeyNames = acadNode.GetSubKeyNames();
+            var subKeyNames = bricscadNode.GetSubKeyNames();
 
             foreach (var subKeyName in subKeyNames)
             {
-                var versionKey = acadNode.OpenSubKey(subKeyName);
+                var versionKey = bricscadNode.OpenSubKey(subKeyName);
                 var productIds = versionKey.GetSubKeyNames();
 
                 foreach (var productId in productIds)
@@ -70,13 +70,11 @@ namespace StartApplication
                     var location = productKey.GetValue("InstallDir", string.Empty).ToString();
                     var productName = $"BricsCAD V{version.Major} ({productId})";
                     // InstallDir is concatenated directly, so it must end with a backslash.
-                    var acadLocation = $"{location}bricscad.exe";
+                    var bricscadLocation = $"{location}bricscad.exe";
 
                     var registryArgument = string.Empty;
-                    var platformType = new Bricscads(productName, productId, version, acadLocation, platform,
-                        registryArgument);
-
-                    cadPlatforms.Add(platformType);
+                    cadPlatforms.Add(new Bricscads(productName, productId, version, bricscadLocation, platform,
+                        registryArgument));
                 }
             }
 
@@ -120,24 +118,23 @@ namespace StartApplication
             // Names that don't parse become 1.0 and are never supported.
             foreach (var subKeyName in subKeyNames)
             {
-                var name = subKeyName;
-                if (!Version.TryParse(name.Remove(0, 1), out var version))
+                if (!Version.TryParse(subKeyName.Remove(0, 1), out var version))
                 {
                     version = new Version(1, 0);
                 }
 
                 // A listed subkey that cannot be opened aborts the whole scan instead of being
                 // skipped.
-                var subsubKey = acadNode.OpenSubKey(name);
-                if (subsubKey == null)
+                var versionKey = acadNode.OpenSubKey(subKeyName);
+                if (versionKey == null)
                 {
                     throw new Exception();
                 }
 
                 // Ids are kept as "version\product" so they open directly from acadNode and serve
                 // as KeyPath.
-                var productIds = subsubKey.GetSubKeyNames().Select(m => Path.Combine(name, m));
-                subsubKey.Dispose();
+                var productIds = versionKey.GetSubKeyNames().Select(m => Path.Combine(subKeyName, m));
+                versionKey.Dispose();
 
                 foreach (var productId in productIds)
                 {
@@ -163,9 +160,8 @@ namespace StartApplication
 
                     // Location holds a folder, so the separator is added here.
                     var acadLocation = $"{pathToFolder}\\acad.exe";
-                    var platformType =
-                        new Acad(productName, language, version, acadLocation, platform, registryArgument, productId);
-                    cadPlatforms.Add(platformType);
+                    cadPlatforms.Add(
+                        new Acad(productName, language, version, acadLocation, platform, registryArgument, productId));
                 }
             }
 
@@ -179,10 +175,9 @@ namespace StartApplication
         /// </summary>
         private static string GetAcadProduct(RegistryKey cadKey, Version version)
         {
-            var argument = "";
             if (version.Major < 20)
             {
-                return argument;
+                return "";
             }
 
             var names = cadKey.GetValue("ProductNameShort", string.Empty).ToString().Split(' ');
@@ -193,9 +188,7 @@ namespace StartApplication
                 productName = "ACAD";
             }
 
-            argument = $"/product \"{productName}\"";
-
-            return argument;
+            return $"/product \"{productName}\"";
         }
     }
 }
