@@ -87,7 +87,7 @@ namespace StartApplication
         /// </summary>
         public static string LoadInstallDir()
         {
-            using (RegistryKey key = RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine,
+            using (RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine,
                        RegistryView.Registry32).OpenSubKey(RunnerInfo.PsScsInstallRegPath))
             {
                 if (key == null)
@@ -136,7 +136,7 @@ namespace StartApplication
         private static void SaveSettings(Settings currentSettings)
         {
             using (var key =
-                   RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, RegistryView.Registry32)
+                   RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32)
                        .OpenSubKey(RunnerInfo.PsScsInstallRegPath, RegistryKeyPermissionCheck.ReadWriteSubTree,
                            RegistryRights.SetValue))
             {
@@ -156,7 +156,7 @@ namespace StartApplication
         /// </summary>
         private static Settings LoadSettings()
         {
-            using (RegistryKey key = RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine,
+            using (RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine,
                        RegistryView.Registry32).OpenSubKey(RunnerInfo.PsScsInstallRegPath))
             {
                 if (key == null)
@@ -171,11 +171,8 @@ namespace StartApplication
                     throw new Exception("ProgramInstallationDirectory not found");
                 }
 
-                var cadPlatformFilePathObj = key.GetValue(CadPlaformFilePath);
-                var cadArgumentObj = key.GetValue(CadArgument);
-
-                var cadPlatformFilePath = cadPlatformFilePathObj != null ? cadPlatformFilePathObj.ToString() : string.Empty;
-                var cadArgument = cadArgumentObj != null ? cadArgumentObj.ToString() : string.Empty;
+                var cadPlatformFilePath = key.GetValue(CadPlaformFilePath)?.ToString() ?? string.Empty;
+                var cadArgument = key.GetValue(CadArgument)?.ToString() ?? string.Empty;
 
                 return new Settings(cadPlatformFilePath, cadArgument);
             }
